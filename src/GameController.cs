@@ -618,7 +618,7 @@ public class GameController : MonoBehaviour
 
 	public void StartNextLevel()
 	{
-		DataManager.Instance.currentLevel++;
+		// PassLevel has already moved currentLevel on to the next level.
 		Log.Magenta("StartNextLevel: " + DataManager.Instance.currentLevel);
 		DataManager.Instance.playPressed = true;
 		SetGameState(GameState.Game);

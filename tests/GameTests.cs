@@ -1,0 +1,134 @@
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class GameTests
+{
+	[Fact]
+	public void LaunchOpensLogoMenuOrSubscriptionOnItsRuns()
+	{
+		Play.Start();
+		Assert.StartsWith("state Logo", Play.Show());
+		Assert.Contains("lamps on 5 broken 0, popup none, menu menuLogo", Play.Show());
+		Assert.DoesNotContain("mask shown", Play.Show());
+		Assert.Contains("[Music] plays mainMusic looped", Play.output.ToString());
+
+		Play.Start(runs: RSettings.GetInt("dm.SubscriptionDelayA") - 1);
+		Assert.Contains("state None", Play.Show());
+		Assert.Contains("popup popupSubscriptionPrefab", Play.Show());
+		Play.Run("press PopupController.Close", "wait 3");
+		Assert.Contains("state Logo", Play.Show());
+		Assert.Contains("popup none, menu menuLogo", Play.Show());
+	}
+
+	[Fact]
+	public void ThrowingBreaksTheLampsPassesAndNextStartsTheFollowingLevel()
+	{
+		Play.Start();
+		Play.Run("press GameController.StartNewGame", "wait 2");
+		for (int i = 0; i < 10 && Play.Show().StartsWith("state Game"); i++)
+		{
+			LampController lamp = System.Array.Find(Play.Lamps(), l => l.state == LampController.LampState.On);
+			Play.Throw((Vector2)lamp.transform.position + new Vector2(0f, 0.3f));
+			Assert.Equal(-1 - i - 1, Play.Ammo()[1]);
+		}
+		Assert.StartsWith("state Pass, level 2", Play.Show());
+		Assert.Contains("lampBreakEffect (volume 0.", Play.output.ToString());
+		Play.Run("wait 3", "press GameController.StartNextLevel", "wait 3");
+		Assert.StartsWith("state Game, level 2", Play.Show());
+		Assert.Contains("lamps on 3 broken 0", Play.Show());
+	}
+
+	[Fact]
+	public void LevelsPastTheListComeReshuffledWithoutTheFirstTen()
+	{
+		Play.Start();
+		MethodInfo prefab = typeof(GameController).GetMethod("GetPrefabWithIndex", BindingFlags.Instance | BindingFlags.NonPublic);
+		string[] list = ((TextAsset)Resources.Load("levels/levelsList")).text.Split('\n', System.StringSplitOptions.RemoveEmptyEntries);
+		int segment = list.Length - 10;
+		List<string> first = new List<string>(), again = new List<string>();
+		for (int i = 0; i < 2 * segment; i++)
+		{
+			first.Add(((GameObject)prefab.Invoke(Scene.controller, new object[] { list.Length + i })).name);
+		}
+		for (int i = 0; i < segment; i++)
+		{
+			again.Add(((GameObject)prefab.Invoke(Scene.controller, new object[] { list.Length + i })).name);
+		}
+		Assert.Equal(first.GetRange(0, segment), again);
+		for (int s = 0; s < 2; s++)
+		{
+			List<string> part = first.GetRange(s * segment, segment);
+			List<string> rest = new List<string>(list).GetRange(10, segment);
+			part.Sort();
+			rest.Sort();
+			Assert.Equal(rest, part);
+		}
+	}
+
+	[Fact]
+	public void OutOfAmmoOffersContinueThenLoses()
+	{
+		Play.Start(3);
+		Play.Run("press GameController.StartNewGame", "wait 3");
+		Play.Throw(Play.Lamps()[0].transform.position);
+		Play.WasteAmmo();
+		Assert.Contains("popup popupContinuePrefab", Play.Show());
+		PlayerPrefs.SetInt("gemsCount", 0);
+		Play.Run("press PopupContinueController.BtnBuyPressed");
+		Assert.Contains("gems 0, ammo 0/0/0/0", Play.Show());
+		Assert.Contains("popup popupContinuePrefab", Play.Show());
+		PlayerPrefs.SetInt("gemsCount", 40);
+		PopupContinueController offer = Object.FindObjectsOfType<PopupContinueController>()[0];
+		Play.Run("press PopupContinueController.BtnBuyPressed", "wait 1");
+		Assert.Equal(40 - offer.gemsCost, DataManager.Instance.gemsCount);
+		Assert.Equal(offer.bulletsCount, Play.Ammo()[((int)offer.bulletType + 1) % 4]);
+		Assert.Contains("popup none", Play.Show());
+
+		Play.WasteAmmo();
+		Play.Run("wait 3");
+		Assert.StartsWith("state Lose, level 4", Play.Show());
+		Assert.Contains("lamps on 2 broken 0, popup none, menu menuLose", Play.Show());
+		Assert.Contains("loseLevelEffect", Play.output.ToString());
+		Play.Run("press GameController.StartNewGame", "wait 3");
+		Assert.StartsWith("state Game, level 4", Play.Show());
+		Assert.Contains("lamps on 2 broken 0", Play.Show());
+	}
+
+	[Fact]
+	public void RepeatedFailsOfferTheSkip()
+	{
+		Play.Start(3);
+		PlayerPrefs.SetInt("triesBeforeSkip", RSettings.GetInt("dm.FailsToSkipLevel") - 1);
+		Play.Run("press GameController.StartNewGame", "wait 3");
+		Play.WasteAmmo();
+		Play.Run("key escape", "wait 1");
+		Assert.Contains("popup popupSkipPrefab", Play.Show());
+		Play.Run("press PopupSkipController.BtnSkipPressed", "wait 3");
+		Assert.StartsWith("state Game, level 5, gems " + (40 - RSettings.GetInt("dm.SkipLevelCost")), Play.Show());
+		Assert.Contains("popup none", Play.Show());
+	}
+
+	[Fact]
+	public void EscapeClosesTheTopPopupOnlyAndNotWhileLoading()
+	{
+		Play.Start();
+		Play.Run("press GameController.ShowPopupSettings", "press GameController.ShowPopupShop");
+		Assert.Contains("popup popupShopPrefab", Play.Show());
+		Play.Run("key escape");
+		Assert.Contains("popup popupSettingsPrefab", Play.Show());
+		GameObject loadingScreen = (GameObject)Scene.Get(Scene.controller, "_loadingScreen");
+		loadingScreen.SetActive(true);
+		Play.Run("key escape");
+		Assert.Contains("popup popupSettingsPrefab", Play.Show());
+		loadingScreen.SetActive(false);
+		Play.Run("key escape");
+		Assert.Contains("popup none", Play.Show());
+		Assert.False(Object.FindObjectsOfType<BtnShopController>()[0].disabled);
+		Play.Run("press BtnShopController.BtnShopPressed");
+		Assert.Contains("popup popupShopPrefab", Play.Show());
+	}
+}
