@@ -131,4 +131,93 @@ public class GameTests
 		Play.Run("press BtnShopController.BtnShopPressed");
 		Assert.Contains("popup popupShopPrefab", Play.Show());
 	}
+
+	[Fact]
+	public void ResultsBringOneOfferAtATimeInOrder()
+	{
+		Play.Start(2);
+		PlayerPrefs.SetInt("currentScore", RSettings.GetInt("dm.RateUsLevels") - 1);
+		PlayerPrefs.SetInt("playsCount", RSettings.GetInt("dm.RemoveAdsPlays") - 1);
+		Play.Run("press GameController.StartNewGame", "wait 3");
+		Scene.controller.PassLevel();
+		Play.Run("wait 4");
+		Assert.Contains("popup popupRateUsPrefab", Play.Show());
+		Play.Run("key escape");
+		Scene.controller.SetGameState(GameState.Lose);
+		Play.Run("wait 3");
+		Assert.Contains("popup popupFreeGemsPrefab", Play.Show());
+		Play.Run("press PopupFreeGemsController.BtnOpenPressed");
+		Assert.Equal(40 + RSettings.GetInt("dm.FreeGemsCount"), DataManager.Instance.gemsCount);
+		Scene.controller.SetGameState(GameState.Pass);
+		Play.Run("wait 3");
+		Assert.Contains("popup popupNoAdsPrefab", Play.Show());
+		Play.Run("key escape");
+		Scene.controller.SetGameState(GameState.Lose);
+		Play.output.GetStringBuilder().Clear();
+		Play.Run("wait 3");
+		Assert.Contains("popup none", Play.Show());
+		Assert.Contains("StartAdAtPlace p_game_over", Play.output.ToString());
+	}
+
+	[Fact]
+	public void RemoveAdsShowsLoadingUntilTheStoreAnswersUnpaid()
+	{
+		Play.Start();
+		Play.Run("press GameController.BtnRemoveAdsPressed");
+		Assert.Contains("loading shown", Play.Show());
+		Play.Run("wait 0.1");
+		Assert.DoesNotContain("loading shown", Play.Show());
+		Assert.Contains("Purchaser: unpaid", Play.output.ToString());
+		Assert.False(DataManager.Instance.popupAdsDisabled);
+	}
+
+	[Fact]
+	public void PaidSubscriptionRewardsGemsAndBonusBullets()
+	{
+		Play.Start(3);
+		Purchaser.Instance.AnswerPaid(true);
+		Play.Run("press GameController.ShowSubscription", "press SubscriptionController.BtnSubscribePressed", "wait 0.1");
+		Assert.Contains("popup popupRewardPrefab", Play.Show());
+		Play.Run("press PopupRewardController.BtnCollectPressed");
+		Assert.Equal(40 + RSettings.GetInt("dm.SubscriptionGems"), DataManager.Instance.gemsCount);
+		Play.Run("press GameController.StartNewGame", "wait 3");
+		Assert.Equal(DataManager.Instance.Bullets(1) + DataManager.Instance.BonusBullets(1), Play.Ammo()[1]);
+	}
+
+	[Fact]
+	public void AmmoButtonsChooseWeaponsAndThePistolFiresWhileStretched()
+	{
+		Play.Start(3);
+		Play.Run("press GameController.StartNewGame", "wait 3", "press GameHudController.BtnBulletPressed 2");
+		Assert.Contains("(slot 2, used 0)", Play.Show());
+		Assert.Contains("shurikenChoiceEffect (volume 1", Play.output.ToString());
+		Play.Run("press GameHudController.BtnBulletPressed 0");
+		Assert.Contains("popup popupTryGunPrefab", Play.Show());
+		Play.Run("press PopupTryGunController.BtnBuyPressed");
+		Assert.StartsWith("state Game, level 4, gems " + (40 - RSettings.GetInt("dm.TryGunCost")) + ", ammo 18/5/3/2 (slot 0", Play.Show());
+		Play.Run("down 540 576", "move 540 0", "wait 1");
+		Assert.InRange(Play.Ammo()[0], 13, 15);
+		Assert.Contains("pistolsShotEffect (volume 0.7", Play.output.ToString());
+	}
+
+	[Fact]
+	public void MultiplierSplitsTheBulletOnce()
+	{
+		Play.Start(5);
+		Play.Run("press GameController.StartNewGame", "wait 3", "down 540 576", "move 540 0", "wait 0.3", "up", "wait 0.4");
+		Assert.Contains("used 1), lamps on 2 broken 2", Play.Show());
+		Assert.Equal(2, ((List<GameObject>)Scene.Get(Scene.controller, "_allBullets")).Count);
+	}
+
+	[Fact]
+	public void PickedGemCountsAndIsNotSpawnedAgain()
+	{
+		Play.Start(1);
+		Play.Run("press GameController.StartNewGame", "wait 3");
+		Play.Throw(new Vector2(0f, 3f));
+		Assert.Equal(41, DataManager.Instance.gemsCount);
+		Assert.Contains("gemAddedEffect", Play.output.ToString());
+		Play.Run("wait 2", "press GameController.StartNewGame", "wait 3");
+		Assert.DoesNotContain(Object.FindObjectsOfType<BonusController>(), bonus => bonus._type == BonusType.Diamond);
+	}
 }
