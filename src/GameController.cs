@@ -869,8 +869,9 @@ public class GameController : MonoBehaviour
 		}
 		levelPrefab = Instantiate(GetPrefabWithIndex(index), Vector3.zero, Quaternion.identity, _gameLayer.transform);
 
-		// Bonus placeholders are searched across the whole scene and replaced by runtime prefabs.
-		BonusController[] bonuses = FindObjectsOfType<BonusController>();
+		// Bonus placeholders are searched in the new level only (a skipped level is still in the
+		// scene until the end of the frame) and replaced by runtime prefabs.
+		BonusController[] bonuses = levelPrefab.transform.GetComponentsInChildren<BonusController>();
 		int batteryIndex = 0;
 		int gemIndex = 0;
 		foreach (BonusController bonus in bonuses)
@@ -1365,6 +1366,9 @@ public class GameController : MonoBehaviour
 		_curentGooLineController = goLine.GetComponent<GooLineController>();
 		_curentGooLineController.color = color;
 		_curentGooLineController.gooPool = _gooPool;
+		// A new line starts with the pistol unarmed.
+		_gunShotActive = false;
+		_gunShotDelay = 0f;
 	}
 
 	private void UpdateCurrentGooLine()

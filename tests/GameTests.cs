@@ -101,15 +101,17 @@ public class GameTests
 	[Fact]
 	public void RepeatedFailsOfferTheSkip()
 	{
-		Play.Start(3);
+		// Levels 16 and 17 both hold a gem.
+		Play.Start(15);
 		PlayerPrefs.SetInt("triesBeforeSkip", RSettings.GetInt("dm.FailsToSkipLevel") - 1);
 		Play.Run("press GameController.StartNewGame", "wait 3");
 		Play.WasteAmmo();
 		Play.Run("key escape", "wait 1");
 		Assert.Contains("popup popupSkipPrefab", Play.Show());
 		Play.Run("press PopupSkipController.BtnSkipPressed", "wait 3");
-		Assert.StartsWith("state Game, level 5, gems " + (40 - RSettings.GetInt("dm.SkipLevelCost")), Play.Show());
+		Assert.StartsWith("state Game, level 17, gems " + (40 - RSettings.GetInt("dm.SkipLevelCost")), Play.Show());
 		Assert.Contains("popup none", Play.Show());
+		Assert.Equal("16:0", System.Array.Find(Object.FindObjectsOfType<BonusController>(), bonus => bonus._type == BonusType.Diamond).gemId);
 	}
 
 	[Fact]
@@ -198,6 +200,10 @@ public class GameTests
 		Play.Run("down 540 576", "move 540 0", "wait 1");
 		Assert.InRange(Play.Ammo()[0], 13, 15);
 		Assert.Contains("pistolsShotEffect (volume 0.7", Play.output.ToString());
+		Play.Run("up", "wait 1");
+		int left = Play.Ammo()[0];
+		Play.Run("down 540 576", "wait 1");
+		Assert.Equal(left, Play.Ammo()[0]);
 	}
 
 	[Fact]
