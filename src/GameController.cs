@@ -584,9 +584,9 @@ public class GameController : MonoBehaviour
 			int newIndex = -1;
 			// Searches the other three slots in turn after the active one. Example: active 2
 			// checks 3, 0, then 1.
-			for (int i = 1; i < 4; i++)
+			for (int i = 1; i < _bulletsCount.Length; i++)
 			{
-				int index = (_activeBulletIndex + i) % 4;
+				int index = (_activeBulletIndex + i) % _bulletsCount.Length;
 				if (_bulletsCount[index] != 0)
 				{
 					newIndex = index;
@@ -1534,7 +1534,7 @@ public class GameController : MonoBehaviour
 
 	public void BtnRemoveAdsPressed()
 	{
-		DataManager.Instance.PurchaseProduct(4); // Remove ads;
+		DataManager.Instance.PurchaseProduct(DataManager.RemoveAdsProduct);
 	}
 
 	public void ShowPopupSettings()
@@ -1585,7 +1585,7 @@ public class GameController : MonoBehaviour
 		_animateHelpHandTimer = _animateHandCooldown;
 		// Slot is the type value plus one, wrapping to 0. This matches ShowPopupContinue, where
 		// Bullet uses slot 0 (the pistol slot in CreateBullet) and Ball uses slot 1.
-		int index = ((int)bulletType + 1) % 4;
+		int index = ((int)bulletType + 1) % _bulletsCount.Length;
 		_bulletsCount[index] += bulletsCount;
 		GameHudController gameHudController = _menuGame.GetComponent<GameHudController>();
 		gameHudController.UpdateBulletValue(index, _bulletsCount[index], true);
