@@ -410,16 +410,16 @@ public class GameController : MonoBehaviour
 		if (_activeBulletIndex < 0)
 		{
 			// no more bullets
-			bool bulletsFell = false;
+			bool bulletsInFlight = false;
 			foreach (GameObject bulletNode in _allBullets)
 			{
 				if (bulletNode.transform.position.y > _gooPosition.y)
 				{
-					bulletsFell = true;
+					bulletsInFlight = true;
 					break;
 				}
 			}
-			if (!bulletsFell)
+			if (!bulletsInFlight)
 			{
 				LoseLevel();
 			}
@@ -861,17 +861,16 @@ public class GameController : MonoBehaviour
 
 	public GameObject GenerateLevel()
 	{
-		GameObject levelPrefab = null;
 		int index = DataManager.Instance.currentLevel;
 		if (index > 0)
 		{
 			DataManager.Instance.UpdateActiveColorScheme();
 		}
-		levelPrefab = Instantiate(GetPrefabWithIndex(index), Vector3.zero, Quaternion.identity, _gameLayer.transform);
+		GameObject level = Instantiate(GetPrefabWithIndex(index), Vector3.zero, Quaternion.identity, _gameLayer.transform);
 
 		// Bonus placeholders are searched in the new level only (a skipped level is still in the
 		// scene until the end of the frame) and replaced by runtime prefabs.
-		BonusController[] bonuses = levelPrefab.transform.GetComponentsInChildren<BonusController>();
+		BonusController[] bonuses = level.transform.GetComponentsInChildren<BonusController>();
 		int batteryIndex = 0;
 		int gemIndex = 0;
 		foreach (BonusController bonus in bonuses)
@@ -930,7 +929,7 @@ public class GameController : MonoBehaviour
 				AnalyticsKeys.parameter_key_level_id, (DataManager.Instance.activeLevel).ToString()),
 			AnalyticsNetwork.ForAnalytics);
 
-		return levelPrefab;
+		return level;
 	}
 
 	private GameObject GetPrefabWithIndex(int index)
@@ -1373,14 +1372,14 @@ public class GameController : MonoBehaviour
 
 	private void UpdateCurrentGooLine()
 	{
-		Vector3 lastTouchPos = mouseScreenPosition;
-		if (_curentGooLineController == null || lastTouchPos == _lastTouchPos)
+		Vector3 touchPos = mouseScreenPosition;
+		if (_curentGooLineController == null || touchPos == _lastTouchPos)
 		{
 			return;
 		}
 		HideHelpHand();
 		// Halves the remaining gap each frame to smooth the drag.
-		_lastTouchPos = Vector3.Lerp(_lastTouchPos, lastTouchPos, 0.5f);
+		_lastTouchPos = Vector3.Lerp(_lastTouchPos, touchPos, 0.5f);
 		Vector3 brushEndPos = _gooPosition + _lastTouchPos - _initTouchPos;
 		// DrawLine returns the reachable end point. The launcher follows that point rather than
 		// the raw touch.
