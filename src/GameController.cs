@@ -304,11 +304,10 @@ public class GameController : MonoBehaviour
 		SoundController.Instance.PlayAudioClip(pistolsChoiceEffect, 0, 1, false);
 		SoundController.Instance.PlayAudioClip(pistolsShotEffect, 0, 1, false);
 		#endregion
-		int subsDelay = 0;
 		// The subscription popup is offered on every subsDelay-th run. Example: with a delay of 3,
 		// runs 0, 3 and 6 show it. A delay of 0 or less turns it off and avoids the modulo by
 		// zero.
-		subsDelay = RSettings.GetInt("dm.SubscriptionDelayA");
+		int subsDelay = RSettings.GetInt("dm.SubscriptionDelayA");
 		if (!DataManager.Instance.subscriptionActive
 			&& (subsDelay > 0)
 			&& (DataManager.Instance.runsCount % subsDelay == 0)
@@ -660,9 +659,9 @@ public class GameController : MonoBehaviour
 		if (_gameState == GameState.Pass || _gameState == GameState.Lose)
 		{
 			AdsManager.Instance.TrackEvent(
-				AnalyticsKeys.ammo_used + ((_ammoUsed).ToString()),
+				AnalyticsKeys.ammo_used + _ammoUsed.ToString(),
 				AnalyticsKeys.Parameters(
-					AnalyticsKeys.parameter_key_level_id, (DataManager.Instance.activeLevel).ToString()),
+					AnalyticsKeys.parameter_key_level_id, DataManager.Instance.activeLevel.ToString()),
 				AnalyticsNetwork.ForAnalytics);
 		}
 	}
@@ -883,7 +882,7 @@ public class GameController : MonoBehaviour
 					string gemId = index.ToString() + ":" + gemIndex.ToString();
 					if (!DataManager.Instance.GemCollected(gemId))
 					{
-						Transform bTransform = bonus.gameObject.transform;
+						Transform bTransform = bonus.transform;
 						GameObject newBonus = GameObject.Instantiate(_bonusGemPrefab,
 								bTransform.position, bTransform.rotation, bTransform.parent);
 						newBonus.GetComponent<BonusController>().gemId = gemId;
@@ -892,22 +891,22 @@ public class GameController : MonoBehaviour
 					gemIndex++;
 					break;
 				case BonusType.Battery:
-					Transform transform = bonus.gameObject.transform;
+					Transform transform = bonus.transform;
 					GameObject battery = Instantiate(_bonusBatteryPrefab,
 						transform.position, transform.rotation, transform.parent);
-					battery.GetComponent<BonusController>().color = bonus.GetComponent<BonusController>().color;
+					battery.GetComponent<BonusController>().color = bonus.color;
 					battery.GetComponent<BonusController>().index = batteryIndex++;
 					Destroy(bonus.gameObject);
 					break;
 				// Multiplier placeholders stay in place; the effect is attached beneath them.
 				case BonusType.X2:
-					Instantiate(_X2EffectPrefab, bonus.gameObject.transform);
+					Instantiate(_X2EffectPrefab, bonus.transform);
 					break;
 				case BonusType.X3:
-					Instantiate(_X3EffectPrefab, bonus.gameObject.transform);
+					Instantiate(_X3EffectPrefab, bonus.transform);
 					break;
 				case BonusType.X4:
-					Instantiate(_X4EffectPrefab, bonus.gameObject.transform);
+					Instantiate(_X4EffectPrefab, bonus.transform);
 					break;
 				default:
 					break;
@@ -926,7 +925,7 @@ public class GameController : MonoBehaviour
 		AdsManager.Instance.TrackEvent(
 			AnalyticsKeys.level_started,
 			AnalyticsKeys.Parameters(
-				AnalyticsKeys.parameter_key_level_id, (DataManager.Instance.activeLevel).ToString()),
+				AnalyticsKeys.parameter_key_level_id, DataManager.Instance.activeLevel.ToString()),
 			AnalyticsNetwork.ForAnalytics);
 
 		return level;
@@ -1006,7 +1005,7 @@ public class GameController : MonoBehaviour
 		AdsManager.Instance.TrackEvent(
 			AnalyticsKeys.level_finished,
 			AnalyticsKeys.Parameters(
-				AnalyticsKeys.parameter_key_level_id, (DataManager.Instance.activeLevel).ToString()),
+				AnalyticsKeys.parameter_key_level_id, DataManager.Instance.activeLevel.ToString()),
 			AnalyticsNetwork.ForAnalytics);
 	}
 
@@ -1048,7 +1047,7 @@ public class GameController : MonoBehaviour
 				AdsManager.Instance.TrackEvent(
 					AnalyticsKeys.level_failed,
 					AnalyticsKeys.Parameters(
-						AnalyticsKeys.parameter_key_level_id, (DataManager.Instance.activeLevel).ToString()),
+						AnalyticsKeys.parameter_key_level_id, DataManager.Instance.activeLevel.ToString()),
 					AnalyticsNetwork.ForAnalytics);
 			}
 		}
@@ -1338,7 +1337,7 @@ public class GameController : MonoBehaviour
 			{
 				foreach (Transform bulletNode in _bullet.transform)
 				{
-					bulletNode.transform.gameObject.GetComponent<BulletController>().scale = 0;
+					bulletNode.GetComponent<BulletController>().scale = 0;
 				}
 			}
 		}
@@ -1630,7 +1629,7 @@ public class GameController : MonoBehaviour
 		Vector2 dest2 = new Vector2(dest.x * _canvasTransform.sizeDelta.x, dest.y * _canvasTransform.sizeDelta.y);
 		Vector2 gemPosition = dest2 - half;
 		Log.Red("gemPosition: " + gemPosition);
-		gems[0].GetComponent<RectTransform>().localPosition = dest2 - half;
+		gems[0].GetComponent<RectTransform>().localPosition = gemPosition;
 		popupContanerController.AnimateGems(gems, 1, 0.3f, true);
 	}
     #endregion
